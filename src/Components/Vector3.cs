@@ -1,0 +1,36 @@
+namespace Soccer_World_Cup.Components
+{
+    /// <summary>
+    /// A point or offset in world space.
+    /// </summary>
+    public class Vector3
+    {
+        public double X { get; set; }
+        public double Y { get; set; }
+        public double Z { get; set; }
+
+        public Vector3()
+        {
+        }
+
+        public Vector3(double x, double y, double z)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+        }
+
+        public static Vector3 operator +(Vector3 a, Vector3 b)
+        {
+            return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+        }
+    }
+
+    public static class MathHelper
+    {
+        public static double ToRadians(double degrees)
+        {
+            return degrees * System.Math.PI / 180;
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using Soccer_World_Cup.Components;
+
+namespace Soccer_World_Cup
+{
+    /// <summary>
+    /// The front screen's lap-time table for one track, with buttons that step to the previous and next
+    /// track (wrapping at the ends) and raise ChangeHighscores.
+    /// </summary>
+    public class Highscores : UserControl
+    {
+        public int TrackNumber { get; set; }
+
+        public event EventHandler ChangeHighscores;
+
+        public void Build(int trackNumber, string title, List<Highscore> highscores)
+        {
+            TrackNumber = trackNumber;
+            StackPanel table = new StackPanel();
+
+            StackPanel header = new StackPanel() { Orientation = Orientation.Horizontal };
+            Button previous = new Button() { Name = "highscoresPrevious", Content = "<" };
+            previous.Click += new RoutedEventHandler(previous_Click);
+            Button next = new Button() { Name = "highscoresNext", Content = ">" };
+            next.Click += new RoutedEventHandler(next_Click);
+            header.Children.Add(previous);
+            header.Children.Add(CreateCell("highscoresTitle", title, 200));
+            header.Children.Add(next);
+            table.Children.Add(header);
+
+            for (int i = 0; i < highscores.Count; i++)
+            {
+                StackPanel row = new StackPanel() { Orientation = Orientation.Horizontal };
+                row.Children.Add(CreateCell(null, (i + 1).ToString(), 30));
+                row.Children.Add(CreateCell(null, highscores[i].Username, 120));
+                row.Children.Add(CreateCell(null, Common.ConvertMSToLapTime(highscores[i].Score), 70));
+                row.Children.Add(CreateCell(null, highscores[i].Date.ToString("dd/MM/yyyy"), 80));
+                table.Children.Add(row);
+            }
+            this.Content = table;
+        }
+
+        private TextBlock CreateCell(string name, string text, double width)
+        {
+            return new TextBlock() { Name = name, Text = text, Width = width, FontFamily = new FontFamily("Arial"), FontSize = 12, Foreground = new SolidColorBrush(Colors.White) };
+        }
+
+        private void Step(int direction)
+        {
+            int count = Common.Tracks.Count;
+            TrackNumber = (TrackNumber + direction + count) % count;
+            if (ChangeHighscores != null) ChangeHighscores(this, EventArgs.Empty);
+        }
+
+        private void previous_Click(object sender, RoutedEventArgs e)
+        {
+            Step(-1);
+        }
+
+        private void next_Click(object sender, RoutedEventArgs e)
+        {
+            Step(1);
+        }
+    }
+
+    /// <summary>
+    /// A row of the finish screen's points table: car, rank, name and points, the player's row marked.
+    /// </summary>
+    public class CarPosition : StackPanel
+    {
+        public void Set(System.Windows.Media.Imaging.WriteableBitmap carImage, string rank, string name, int points, bool isPlayer)
+        {
+            Brush brush = new SolidColorBrush(isPlayer ? Colors.Yellow : Colors.White);
+            this.Orientation = Orientation.Horizontal;
+            this.Children.Clear();
+            this.Children.Add(new Image() { Source = carImage, Width = 60, Height = 36 });
+            this.Children.Add(new TextBlock() { Text = rank, Width = 40, Foreground = brush });
+            this.Children.Add(new TextBlock() { Text = name, Width = 120, Foreground = brush });
+            this.Children.Add(new TextBlock() { Text = points.ToString(), Width = 40, Foreground = brush });
+        }
+    }
+}
