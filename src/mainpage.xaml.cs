@@ -794,6 +794,7 @@ namespace Soccer_World_Cup
                     {
                         _players[i+1].MaxSpeed += 0.01;
                         if (_players[i + 1].MaxSpeed > _player.MaxSpeed - 0.4) _players[i + 1].MaxSpeed = _player.MaxSpeed - 0.4;
+                        _players[i + 1].CurrentTopSpeed = _players[i + 1].MaxSpeed;
                     }
                 }
             }
@@ -1502,7 +1503,7 @@ namespace Soccer_World_Cup
 
             settings.XmlResolver = new XmlXapResolver();
 
-            XmlReader reader = XmlReader.Create(url);
+            XmlReader reader = XmlReader.Create(url, settings);
             _models.Clear();
             _paths.Clear();
             _groundModels.Clear();
@@ -1707,6 +1708,7 @@ namespace Soccer_World_Cup
                 {
                     if(player is CpuPlayer){
                         player.MaxSpeed += speedIncrement;
+                        player.CurrentTopSpeed = player.MaxSpeed;
                         if (Stage.Enable60fps)
                         {
                             speedIncrement += 0.025;
@@ -1832,6 +1834,7 @@ namespace Soccer_World_Cup
 
         private void timeTrials_Click(object sender, RoutedEventArgs e)
         {
+            InitPreviewMap();
             practiceDialog.ShowAsModal();
         }
 

@@ -150,7 +150,7 @@ public class Player
 		{
 			// The heading used for movement trails behind the model's facing to give a swing-out
 			// on turns; the larger the gap, the faster it closes.
-			double differenceBetweenAngles = Common.CalculateDifferenceBetweenAngles(_currentAngle, this.Model.RotateY);
+			double differenceBetweenAngles = Math.Abs(Common.CalculateDifferenceBetweenAngles(_currentAngle, this.Model.RotateY));
 			
 			if (differenceBetweenAngles > 0.5)
 			{
@@ -394,9 +394,8 @@ public class Player
 
 		if (this.Speed != 0)
 		{
-			// _turnCounter is an int, so _turnCounter / 10 is 0 below 10; the drag only applies
-			// once the counter reaches 10, which needs 60 fps, since the 30 fps cap is 5.
-			this.Speed -= this.Acceleration * (_turnCounter / 10 * 1.2);
+			// The drag grows with _turnCounter, up to its cap of 5 at 30 fps and 10 at 60 fps.
+			this.Speed -= this.Acceleration * (_turnCounter / 10d * 1.2);
 			
 			this.Model.RotateY -= (Stage.Enable60fps ? 1 : 2);
 			
@@ -430,7 +429,7 @@ public class Player
 
 		if (this.Speed != 0)
 		{
-			this.Speed -= this.Acceleration * (_turnCounter / 10 * 1.2);
+			this.Speed -= this.Acceleration * (_turnCounter / 10d * 1.2);
 
 			this.Model.RotateY += (Stage.Enable60fps ? 1 : 2);
 			
