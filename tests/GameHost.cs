@@ -10,6 +10,8 @@ public class GameHost
     // init params as name=value, and the page's query string as ?name=value
     public GameHost(params string[] arguments)
     {
+        // started from outside the application's folder, as the host is
+        Directory.SetCurrentDirectory(Path.GetTempPath());
         Host = new SilverlightHost(typeof(Soccer_World_Cup.App).Assembly.Location,
             arguments.Where(a => !a.StartsWith("?")).ToDictionary(a => a.Split('=')[0], a => a.Split('=', 2)[1]),
             arguments.FirstOrDefault(a => a.StartsWith("?")) ?? "");
