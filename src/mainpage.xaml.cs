@@ -1651,6 +1651,7 @@ namespace Soccer_World_Cup
                 if (Int32.TryParse(ElementCheckpointID.Text, out id))
                 {
                     _selected.CheckPointID = id;
+                    _selected.CheckPoint = GetPointmarkByID(id);
                 }
             }
         }

@@ -304,8 +304,10 @@ namespace System.Windows.Controls
             get { return _text; }
             set
             {
+                if (_text == (value ?? "")) return;
                 _text = value ?? "";
-                TextChanged?.Invoke(this, new TextChangedEventArgs());
+                // raised later, as Silverlight's TextChanged is asynchronous
+                Threading.Dispatcher.Current.BeginInvoke(() => TextChanged?.Invoke(this, new TextChangedEventArgs()));
             }
         }
         public bool AcceptsReturn { get; set; }

@@ -143,6 +143,8 @@ public class SilverlightHost
         output.Append(new string(' ', depth * 2)).Append(element.GetType().Name);
         string name = (element as FrameworkElement)?.Name;
         if (!string.IsNullOrEmpty(name)) output.Append(" #").Append(name);
+        string text = element.ToString();
+        if (text != element.GetType().FullName) output.Append(" (").Append(text).Append(')');
         if (element is TextBlock) output.Append(" \"").Append(((TextBlock)element).Text).Append('"');
         if (element is TextBox) output.Append(" [").Append(((TextBox)element).Text).Append(']');
         if (element is CheckBox) output.Append(((CheckBox)element).IsChecked == true ? " checked" : " unchecked");
