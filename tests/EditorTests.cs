@@ -72,7 +72,8 @@ public class EditorTests
         Assert.Equal(new double[] { x + 2, 300, 1234, 1 }, new double[] { cactus.X, cactus.Y, cactus.Z, cactus.RotateY });
 
         Select(game, "road2");
-        game.Run("type ElementCheckpointID 5");
+        dynamic curve = game.Field("_selected");
+        game.Run("type ElementCheckpointID 12");
         game.Wait(50);
         Select(game, "tyres");
         dynamic tyres = game.Field("_selected");
@@ -98,7 +99,7 @@ public class EditorTests
         string export = game.Show("ElementExportContent");
         Assert.Contains("<Pointmark ID=\"99\" PathwayID=\"0\" Index=\"42\"", export);
         Assert.Contains("ID=\"77\" Name=\"tree1\" X=\"" + (x + 2) + "\" Y=\"300\" Z=\"1234\" RX=\"0\" RY=\"1\" RZ=\"0\" AutoZ=\"False\"", export);
-        Assert.Contains("CheckpointID=\"5\" ID=", export);
+        Assert.Contains("CheckpointID=\"12\" ID=\"" + curve.ID + "\"", export);
         string file = Path.GetTempFileName();
         File.WriteAllText(file, ((dynamic)game.Field("ElementExportContent")).Text);
         game.Run("click OK");
