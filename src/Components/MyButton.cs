@@ -1,0 +1,9 @@
+namespace Soccer_World_Cup.Components
+{
+    /// <summary>
+    /// The game's menu button.
+    /// </summary>
+    public class MyButton : System.Windows.Controls.Button
+    {
+    }
+}
