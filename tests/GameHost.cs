@@ -48,9 +48,9 @@ public class GameHost
 
     /// <summary>
     /// Steers the human car along pathway 0 with the arrow keys, a tick at a time, until the finish
-    /// screen shows; the computer cars drive themselves.
+    /// screen shows; the computer cars drive themselves. afterTick, when given, runs after each tick.
     /// </summary>
-    public void DriveToFinish(double topSpeed = 5.5, int maxTicks = 20000)
+    public void DriveToFinish(double topSpeed = 5.5, int maxTicks = 20000, Action afterTick = null)
     {
         dynamic player = Field("_player");
         IList path = (IList)((IDictionary)Field("_paths"))[0];
@@ -70,6 +70,7 @@ public class GameHost
             Key("Left", difference < -3);
             Key("Up", player.Speed < (Math.Abs(difference) > 15 ? 3.5 : topSpeed));
             Wait(28);
+            afterTick?.Invoke();
         }
         Key("Up", false);
         Key("Left", false);

@@ -3,7 +3,7 @@ using Xunit;
 public class RaceTests
 {
     [Fact]
-    public void GrandPrixRunsTheFiveTracksWithEveryCarCompletingTheLapsAndReturnsToTheFront()
+    public void GrandPrixRunsTheFiveTracksWithEveryCarCompletingTheLapsAndTheHumansRankingNeverFallingWithinALapAndReturnsToTheFront()
     {
         GameHost game = new GameHost();
         game.Run("click race");
@@ -12,7 +12,15 @@ public class RaceTests
         Assert.Contains("#ElementGameMusic playing volume 0.50", game.Show("ElementSounds"));
         for (int track = 1; track <= 5; track++)
         {
-            game.DriveToFinish();
+            dynamic human = game.Field("_player");
+            int lap = 0, ranking = 0;
+            game.DriveToFinish(afterTick: () =>
+            {
+                // the ranking key: lap x 1,000,000 + checkpoint index x 10,000 - distance to it
+                Assert.False(human.LapNumber == lap && human.DistanceValue <= ranking - 10000, "track " + track + " lap " + lap + ": ranking fell from " + ranking + " to " + human.DistanceValue);
+                lap = human.LapNumber;
+                ranking = human.DistanceValue;
+            });
             dynamic players = game.Field("_players");
             foreach (dynamic player in players)
             {
