@@ -1650,8 +1650,8 @@ namespace Soccer_World_Cup
             {
                 if (Int32.TryParse(ElementCheckpointID.Text, out id))
                 {
+                    if (id != _selected.CheckPointID) _selected.CheckPoint = null;
                     _selected.CheckPointID = id;
-                    _selected.CheckPoint = GetPointmarkByID(id);
                 }
             }
         }

@@ -31,6 +31,10 @@ public class EditorTests
     {
         GameHost game = new GameHost("edit=true");
         Assert.True(game.IsShown("ElementEdit"));
+        game.Run("select ElementList tree1");
+        game.Run("click ElementInsert");
+        game.Wait(50);
+        Assert.Equal("tree1", (string)((dynamic)game.Field("_selected")).ModelName);
         game.Run("click race");
         game.Wait(500);
         Assert.Contains("(pointmark)", game.Show("GameModels"));
@@ -92,6 +96,8 @@ public class EditorTests
         game.Run("type ElementPointmarkIndex 42");
         game.Run("type ElementID 99");
         game.Wait(50);
+        // selecting the tile that names the renamed pointmark keeps its link
+        Select(game, "road1");
 
         List<string> edited = Snapshot(game);
         Assert.Contains("pointmark 99 0 42", string.Join("\n", edited));
@@ -100,6 +106,7 @@ public class EditorTests
         Assert.Contains("<Pointmark ID=\"99\" PathwayID=\"0\" Index=\"42\"", export);
         Assert.Contains("ID=\"77\" Name=\"tree1\" X=\"" + (x + 2) + "\" Y=\"300\" Z=\"1234\" RX=\"0\" RY=\"1\" RZ=\"0\" AutoZ=\"False\"", export);
         Assert.Contains("CheckpointID=\"12\" ID=\"" + curve.ID + "\"", export);
+        Assert.Contains("CheckpointID=\"99\" ID=\"1\" Name=\"road1\"", export);
         string file = Path.GetTempFileName();
         File.WriteAllText(file, ((dynamic)game.Field("ElementExportContent")).Text);
         game.Run("click OK");
