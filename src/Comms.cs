@@ -39,16 +39,19 @@ namespace Soccer_World_Cup
             HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(_method), _uri);
             request.Content = new FormUrlEncodedContent(_parameters);
             request.Headers.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue() { NoCache = !_allowCache };
+            string text;
             try
             {
                 HttpResponseMessage response = await _client.SendAsync(request);
                 if (!response.IsSuccessStatusCode) return;
-                string text = await response.Content.ReadAsStringAsync();
-                if (ResponseComplete != null) ResponseComplete(new HttpResponseCompleteEventArgs() { Response = text, Tag = tag });
+                text = await response.Content.ReadAsStringAsync();
             }
-            catch (HttpRequestException)
+            catch (Exception)
             {
+                // refused, broken off or timed out
+                return;
             }
+            if (ResponseComplete != null) ResponseComplete(new HttpResponseCompleteEventArgs() { Response = text, Tag = tag });
         }
     }
 }

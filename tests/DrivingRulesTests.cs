@@ -37,19 +37,17 @@ public class DrivingRulesTests
         player.Model.RotateY = 0;
     }
 
-    void Ticks(int count) { _game.Wait(28 * count); }
-
     [Fact]
     public void GrassSlowsLeavingTheTilesStopsAndTreesStop()
     {
         HoldComputers();
         Place(_player, 600, 2000, 8);
-        Ticks(10);
+        _game.Ticks(10);
         Assert.InRange((double)_player.Speed, 0.1, 7.5);
         Assert.True(_player.Z > 2100);
 
         Place(_player, -960, 2000, 5);
-        Ticks(1);
+        _game.Ticks(1);
         Assert.Equal(0, (double)_player.Speed);
         Assert.Equal(2000, (double)_player.Z);
 
@@ -59,7 +57,7 @@ public class DrivingRulesTests
             if (model.ModelName == "tree1") tree = model;
         }
         Place(_player, tree.X, tree.Z - 200, 5);
-        Ticks(10);
+        _game.Ticks(10);
         Assert.Equal(0, (double)_player.Speed);
         Assert.InRange((double)_player.Z, tree.Z - 200, tree.Z - 50);
     }
@@ -72,13 +70,13 @@ public class DrivingRulesTests
         _game.Key("Up", true);
         Place(_player, 0, 2000, 6);
         Place(other, 0, 2090, 2);
-        Ticks(1);
+        _game.Ticks(1);
         Assert.Equal(1.5, (double)_player.Speed, 3);
         Assert.Equal(6.03, (double)other.Speed, 3);
 
         Place(_player, 0, 6000, 1);
         Place(other, 0, 5940, 4);
-        Ticks(1);
+        _game.Ticks(1);
         Assert.Equal(1.03, (double)other.Speed, 3);
         Assert.InRange((double)_player.Z, 6070, 6090);
     }
@@ -94,10 +92,10 @@ public class DrivingRulesTests
         }
         Place(_player, 0, 1500, 0);
         _player.LapNumber = 1;
-        Ticks(16);
+        _game.Ticks(16);
         Assert.Contains("\"1 of 6\"", _game.Show("ElementPosition"));
         _player.LapNumber = 0;
-        Ticks(16);
+        _game.Ticks(16);
         Assert.Contains("\"6 of 6\"", _game.Show("ElementPosition"));
 
         Assert.Contains(_computers, c => Math.Abs(c.MaxSpeed - 8.1) < 1e-9);
@@ -116,9 +114,9 @@ public class DrivingRulesTests
             Place(_player, 0, 2000, 6);
             _game.Key("Up", true);
             _game.Key(key, true);
-            Ticks(5);
+            _game.Ticks(5);
             double x = _player.X, z = _player.Z;
-            Ticks(1);
+            _game.Ticks(1);
             double moved = Math.Atan2(_player.X - x, _player.Z - z) * 180 / Math.PI;
             double facing = _player.Model.RotateY;
             _game.Key(key, false);

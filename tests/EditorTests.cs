@@ -44,7 +44,7 @@ public class EditorTests
         double cameraZ = camera.Translation.Z, cameraY = camera.Rotation.Y;
         game.Run("key Up");
         game.Run("key D");
-        game.Wait(280);
+        game.Ticks(10);
         game.Run("release Up");
         game.Run("release D");
         Assert.NotEqual(cameraZ, (double)camera.Translation.Z);
@@ -107,10 +107,12 @@ public class EditorTests
         Assert.Contains("ID=\"77\" Name=\"tree1\" X=\"" + (x + 2) + "\" Y=\"300\" Z=\"1234\" RX=\"0\" RY=\"1\" RZ=\"0\" AutoZ=\"False\"", export);
         Assert.Contains("CheckpointID=\"12\" ID=\"" + curve.ID + "\"", export);
         Assert.Contains("CheckpointID=\"99\" ID=\"1\" Name=\"road1\"", export);
-        string file = Path.GetTempFileName();
+        // into the application's folder, the only place its XmlXapResolver reads
+        string file = Path.Combine(Path.GetDirectoryName(game.Host.ApplicationAssembly.Location), "Export.xml");
         File.WriteAllText(file, ((dynamic)game.Field("ElementExportContent")).Text);
         game.Run("click OK");
-        game.Host.Page.GetType().GetMethod("Load").Invoke(game.Host.Page, new object[] { file });
+        game.Host.Page.GetType().GetMethod("Load").Invoke(game.Host.Page, new object[] { "Export.xml" });
+        File.Delete(file);
         Assert.Equal(edited, Snapshot(game));
     }
 

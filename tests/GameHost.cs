@@ -26,6 +26,13 @@ public class GameHost
 
     public void Wait(int milliseconds) { Run("wait " + milliseconds); }
 
+    // waits until the game's loop has ticked count times, 30 a second
+    public void Ticks(int count)
+    {
+        int end = (int)Static("Soccer_World_Cup.Components.Common", "Ticks") + count;
+        while ((int)Static("Soccer_World_Cup.Components.Common", "Ticks") < end) Wait(5);
+    }
+
     // a private field of the page, or a static of a game class, from the copy of the game the host loaded
     public object Field(string name) { return Field(Host.Page, name); }
 
@@ -69,7 +76,7 @@ public class GameHost
             Key("Right", difference > 3);
             Key("Left", difference < -3);
             Key("Up", player.Speed < (Math.Abs(difference) > 15 ? 3.5 : topSpeed));
-            Wait(28);
+            Ticks(1);
             afterTick?.Invoke();
         }
         Key("Up", false);

@@ -1,7 +1,15 @@
+using System.Globalization;
 using Xunit;
 
 public class RaceTests
 {
+    // the running lap time in the HUD, in seconds
+    static double ShownLapTime(GameHost game)
+    {
+        string[] shown = game.Show("ElementLapTimes").Split('"')[1].Split(':');
+        return int.Parse(shown[0]) * 60 + double.Parse(shown[1], CultureInfo.InvariantCulture);
+    }
+
     [Fact]
     public void GrandPrixRunsTheFiveTracksWithEveryCarCompletingTheLapsAndTheHumansRankingNeverFallingWithinALapAndReturnsToTheFront()
     {
@@ -10,6 +18,10 @@ public class RaceTests
         game.Wait(3000);
         Assert.Contains("#ElementFrontMusic stopped", game.Show("ElementSounds"));
         Assert.Contains("#ElementGameMusic playing volume 0.50", game.Show("ElementSounds"));
+        game.Wait(4000);
+        double before = ShownLapTime(game);
+        game.Wait(10000);
+        Assert.Equal(before + 10, ShownLapTime(game), 2);
         for (int track = 1; track <= 5; track++)
         {
             dynamic human = game.Field("_player");

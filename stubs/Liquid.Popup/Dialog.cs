@@ -20,7 +20,6 @@ namespace Liquid
 
         public object OkButtonContent
         {
-            get { return OkButton.Content; }
             set { OkButton.Content = value; }
         }
 

@@ -13,8 +13,6 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs { }
 
-    public class ExceptionRoutedEventArgs : RoutedEventArgs { }
-
     public class StartupEventArgs : EventArgs
     {
         public IDictionary<string, string> InitParams { get; internal set; }
@@ -41,21 +39,13 @@ namespace System.Windows
 
     public struct Rect
     {
-        public Rect(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
+        public Rect(double x, double y, double width, double height) { }
     }
 
     public struct Thickness
     {
         public Thickness(double uniform) : this(uniform, uniform, uniform, uniform) { }
-        public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public double Left { get; set; }
-        public double Top { get; set; }
-        public double Right { get; set; }
-        public double Bottom { get; set; }
+        public Thickness(double left, double top, double right, double bottom) { }
     }
 
     public struct Duration
@@ -175,7 +165,7 @@ namespace System.Windows.Ink
 
 namespace System.Windows.Input
 {
-    public enum Key { None, Enter, Escape, Space, Left, Up, Right, Down, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z }
+    public enum Key { Left, Up, Right, Down, A, D, W, X }
 
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
     public delegate void MouseEventHandler(object sender, MouseEventArgs e);
@@ -184,15 +174,11 @@ namespace System.Windows.Input
     public class KeyEventArgs : RoutedEventArgs
     {
         public Key Key { get; internal set; }
-        public bool Handled { get; set; }
     }
 
     public class MouseEventArgs : RoutedEventArgs { }
 
-    public class MouseButtonEventArgs : MouseEventArgs
-    {
-        public bool Handled { get; set; }
-    }
+    public class MouseButtonEventArgs : MouseEventArgs { }
 }
 
 namespace System.Windows.Controls
@@ -200,7 +186,7 @@ namespace System.Windows.Controls
     using System.Windows.Media.Imaging;
 
     public enum Orientation { Vertical, Horizontal }
-    public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
+    public enum ScrollBarVisibility { Auto }
 
     public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
     public class TextChangedEventArgs : RoutedEventArgs { }
@@ -222,33 +208,15 @@ namespace System.Windows.Controls
 
     public class Canvas : Panel
     {
-        static double GetDouble(UIElement element, string name)
-        {
-            object value;
-            return element.Attached.TryGetValue(name, out value) ? (double)value : 0;
-        }
-
         public static void SetLeft(UIElement element, double length) { element.Attached["Canvas.Left"] = length; }
-        public static double GetLeft(UIElement element) { return GetDouble(element, "Canvas.Left"); }
         public static void SetTop(UIElement element, double length) { element.Attached["Canvas.Top"] = length; }
-        public static double GetTop(UIElement element) { return GetDouble(element, "Canvas.Top"); }
         public static void SetZIndex(UIElement element, int value) { element.Attached["Canvas.ZIndex"] = value; }
-        public static int GetZIndex(UIElement element)
-        {
-            object value;
-            return element.Attached.TryGetValue("Canvas.ZIndex", out value) ? (int)value : 0;
-        }
     }
 
     public class Control : FrameworkElement
     {
-        public FontFamily FontFamily { get; set; }
-        public double FontSize { get; set; } = 11;
-        public Brush Foreground { get; set; }
-        public Brush Background { get; set; }
         public HorizontalAlignment HorizontalContentAlignment { get; set; }
         public VerticalAlignment VerticalContentAlignment { get; set; }
-        public bool IsEnabled { get; set; } = true;
     }
 
     public class ContentControl : Control
@@ -337,25 +305,22 @@ namespace System.Windows.Controls
                 BitmapImage bitmap = value as BitmapImage;
                 if (bitmap != null)
                 {
-                    // opened or failed once, later, as the plug-in's download does
+                    // opened once, later, as the plug-in's download does, when the file is there
                     Threading.Dispatcher.Current.BeginInvoke(() =>
                     {
-                        if (IO.File.Exists(bitmap.LocalPath))
-                            ImageOpened?.Invoke(this, new RoutedEventArgs());
-                        else
-                            ImageFailed?.Invoke(this, new ExceptionRoutedEventArgs());
+                        if (IO.File.Exists(bitmap.LocalPath)) ImageOpened?.Invoke(this, new RoutedEventArgs());
                     });
                 }
             }
         }
         public Stretch Stretch { get; set; }
         public event EventHandler<RoutedEventArgs> ImageOpened;
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
     }
 
     public class MediaElement : FrameworkElement
     {
         Uri _source;
+        double _volume = 0.5;
 
         public Uri Source
         {
@@ -366,7 +331,8 @@ namespace System.Windows.Controls
                 Threading.Dispatcher.Current.BeginInvoke(() => MediaOpened?.Invoke(this, new RoutedEventArgs()));
             }
         }
-        public double Volume { get; set; } = 0.5;
+        // between 0 and 1
+        public double Volume { get { return _volume; } set { _volume = Math.Max(0, Math.Min(1, value)); } }
         public bool AutoPlay { get; set; } = true;
         public TimeSpan Position { get; set; }
         // nothing is heard; only whether it plays is kept
@@ -391,7 +357,7 @@ namespace System.Windows.Browser
 {
     public class HtmlDocument
     {
-        public IDictionary<string, string> QueryString { get; internal set; } = new Dictionary<string, string>();
+        public IDictionary<string, string> QueryString { get; } = new Dictionary<string, string>();
     }
 
     public static class HtmlPage
@@ -402,12 +368,16 @@ namespace System.Windows.Browser
 
 namespace System.Xml
 {
-    /// <summary>Resolves relative URIs against the application's folder, the stand-in for the XAP.</summary>
+    /// <summary>Resolves URIs against the application's folder, the stand-in for the XAP.</summary>
     public class XmlXapResolver : XmlResolver
     {
+        // only what lies in the application's folder, as the real one reads only the package
         public override Uri ResolveUri(Uri baseUri, string relativeUri)
         {
-            return new Uri(IO.Path.Combine(Windows.Threading.Dispatcher.ApplicationFolder, relativeUri));
+            string folder = IO.Path.TrimEndingDirectorySeparator(IO.Path.GetFullPath(Windows.Threading.Dispatcher.ApplicationFolder));
+            string path = IO.Path.GetFullPath(IO.Path.Combine(folder, relativeUri));
+            if (!path.StartsWith(folder + IO.Path.DirectorySeparatorChar)) throw new IO.FileNotFoundException("not in the application package", relativeUri);
+            return new Uri(path);
         }
 
         public override object GetEntity(Uri absoluteUri, string role, Type ofObjectToReturn)

@@ -18,7 +18,6 @@ namespace System.Windows.Media
         public static bool operator !=(Color a, Color b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is Color && this == (Color)obj; }
         public override int GetHashCode() { return (A << 24) | (R << 16) | (G << 8) | B; }
-        public override string ToString() { return "#" + GetHashCode().ToString("X8"); }
     }
 
     public static class Colors
@@ -30,7 +29,6 @@ namespace System.Windows.Media
         public static Color Blue { get { return Color.FromArgb(255, 0, 0, 255); } }
         public static Color Yellow { get { return Color.FromArgb(255, 255, 255, 0); } }
         public static Color Magenta { get { return Color.FromArgb(255, 255, 0, 255); } }
-        public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
     }
 
     public class Brush : DependencyObject { }
@@ -44,12 +42,11 @@ namespace System.Windows.Media
 
     public class FontFamily
     {
-        public FontFamily(string familyName) { Source = familyName; }
-        public string Source { get; }
+        public FontFamily(string familyName) { }
     }
 
     public abstract class ImageSource : DependencyObject { }
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
+    public enum Stretch { None, Fill, Uniform }
 
     public class Projection : DependencyObject { }
 
@@ -190,8 +187,6 @@ namespace System.Windows.Media.Media3D
         public double OffsetZ { get; set; }
         public double M44 { get { return _m44 + 1; } set { _m44 = value - 1; } }
 
-        public static Matrix3D Identity { get { return new Matrix3D(); } }
-
         double[] Rows()
         {
             return new[] { M11, M12, M13, M14, M21, M22, M23, M24, M31, M32, M33, M34, OffsetX, OffsetY, OffsetZ, M44 };
@@ -260,8 +255,6 @@ namespace System.Windows.Media.Animation
         }
 
         public void Begin() { Dispatcher.Current.Schedule(this); }
-
-        public void Stop() { Dispatcher.Current.Unschedule(this); }
 
         internal void Finish()
         {

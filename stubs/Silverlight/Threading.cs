@@ -1,4 +1,5 @@
-// Stand-in for the Silverlight 5 runtime: the UI thread's dispatcher and a clock that only the host moves.
+// Stand-in for the Silverlight 5 runtime: the UI thread's dispatcher and a clock that only the host moves,
+// in frames of 1/60 s, Silverlight's default frame rate.
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Media.Animation;
@@ -39,9 +40,12 @@ namespace System.Windows.Threading
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Current));
         }
 
-        internal void Schedule(Storyboard storyboard) { _running[storyboard] = Now + storyboard.Length; }
-
-        internal void Unschedule(Storyboard storyboard) { _running.Remove(storyboard); }
+        // frames are drawn 60 times a second; a storyboard ends on the first frame at or after its end
+        internal void Schedule(Storyboard storyboard)
+        {
+            long frame = ((Now + storyboard.Length).Ticks * 60 + TimeSpan.TicksPerSecond - 1) / TimeSpan.TicksPerSecond;
+            _running[storyboard] = TimeSpan.FromTicks(frame * TimeSpan.TicksPerSecond / 60);
+        }
 
         /// <summary>Runs the posted work, waiting for the asynchronous operations under way (web replies).</summary>
         internal void RunPending()

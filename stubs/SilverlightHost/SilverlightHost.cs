@@ -77,7 +77,8 @@ public class SilverlightHost
                 return "";
             case "key":
             case "release":
-                Page.RaiseKey(Enum.Parse<Key>(argument, true), words[0] == "key");
+                if (!Enum.TryParse(argument, true, out Key key)) return "unknown key " + argument + "\n";
+                Page.RaiseKey(key, words[0] == "key");
                 return "";
             case "show":
                 StringBuilder output = new StringBuilder();
@@ -86,7 +87,8 @@ public class SilverlightHost
                 Describe(start, 0, output);
                 return output.ToString();
         }
-        object element = Find(Page, argument);
+        // while a dialog is open, input reaches only what is inside it, as Liquid's ShowAsModal covers the page
+        object element = Find(Find(Page, e => e.GetType().GetProperty("OkButton") != null) ?? Page, argument);
         if (element == null) return "no shown element " + argument + "\n";
         switch (words[0])
         {
@@ -127,11 +129,16 @@ public class SilverlightHost
     /// <summary>The first shown element with that name, depth first.</summary>
     public object Find(object element, string name)
     {
+        return Find(element, e => (e as FrameworkElement)?.Name == name);
+    }
+
+    static object Find(object element, Func<object, bool> match)
+    {
         if (!IsShown(element)) return null;
-        if ((element as FrameworkElement)?.Name == name) return element;
+        if (match(element)) return element;
         foreach (object child in Children(element))
         {
-            object found = Find(child, name);
+            object found = Find(child, match);
             if (found != null) return found;
         }
         return null;
