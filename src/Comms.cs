@@ -4,14 +4,6 @@ using System.Net.Http;
 
 namespace Soccer_World_Cup
 {
-    public delegate void HttpResponseCompleteEventHandler(HttpResponseCompleteEventArgs e);
-
-    public class HttpResponseCompleteEventArgs : EventArgs
-    {
-        public string Response { get; set; }
-        public object Tag { get; set; }
-    }
-
     /// <summary>
     /// Sends its parameters form-encoded to a web service; the reply is raised through ResponseComplete on
     /// the UI thread. A failed request raises nothing.

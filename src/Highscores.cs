@@ -13,7 +13,10 @@ namespace Soccer_World_Cup
     /// </summary>
     public class Highscores : UserControl
     {
+        #region Properties
+
         public int TrackNumber { get; set; }
+        #endregion
 
         public event EventHandler ChangeHighscores;
 

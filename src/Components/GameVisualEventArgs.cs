@@ -9,8 +9,11 @@ namespace Soccer_World_Cup.Components
     /// </summary>
     public class GameVisualEventArgs : EventArgs
     {
+        #region Properties
+
         public Vector3 NewPosition { get; set; }
         public bool Cancel { get; set; }
         public bool ForceStop { get; set; }
+        #endregion
     }
 }

@@ -1,9 +1,11 @@
+using System.Windows.Controls;
+
 namespace Soccer_World_Cup.Components
 {
     /// <summary>
     /// The game's menu button.
     /// </summary>
-    public class MyButton : System.Windows.Controls.Button
+    public class MyButton : Button
     {
     }
 }

@@ -5,9 +5,14 @@ namespace Soccer_World_Cup.Components
     /// </summary>
     public class Vector3
     {
+        #region Properties
+
         public double X { get; set; }
         public double Y { get; set; }
         public double Z { get; set; }
+        #endregion
+
+        #region Methods
 
         public Vector3()
         {
@@ -24,13 +29,6 @@ namespace Soccer_World_Cup.Components
         {
             return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         }
-    }
-
-    public static class MathHelper
-    {
-        public static double ToRadians(double degrees)
-        {
-            return degrees * System.Math.PI / 180;
-        }
+        #endregion
     }
 }

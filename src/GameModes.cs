@@ -1,0 +1,8 @@
+namespace Soccer_World_Cup
+{
+    public enum GameModes
+    {
+        GP,
+        Practice
+    }
+}

@@ -1,0 +1,10 @@
+namespace Soccer_World_Cup
+{
+    public enum MusicState
+    {
+        Playing,
+        FadingIn,
+        FadingOut,
+        Stopped
+    }
+}
