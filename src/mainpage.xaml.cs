@@ -218,8 +218,10 @@ namespace Soccer_World_Cup
                     else if (newColor == Colors.Green)
                     {
                         newRed = green + 32;
+                        if (newRed > 255) newRed = 255;
                         newGreen = red - 32;
                         newBlue = blue + 32;
+                        if (newBlue > 255) newBlue = 255;
                     }
                     else if (newColor == Colors.Blue)
                     {
@@ -242,6 +244,7 @@ namespace Soccer_World_Cup
                     {
                         newRed = red;
                         newGreen = green + 64;
+                        if (newGreen > 255) newGreen = 255;
                         newBlue = red;
                     }
                     else
@@ -1479,17 +1482,17 @@ namespace Soccer_World_Cup
                     {
                         // export pointmark
                         Pointmark pointmark = (Pointmark)model.ObjectTag;
-                        stringBuilder.Append("<Pointmark ID=\"" + pointmark.ID.ToString() + "\" PathwayID=\"" + pointmark.PathwayID.ToString() + "\" Index=\"" + pointmark.Index.ToString() + "\" X=\"" + model.X.ToString() + "\" Y=\"" + model.Y.ToString() + "\" Z=\"" + model.Z.ToString() + "\" />" + Environment.NewLine);
+                        stringBuilder.Append("<Pointmark ID=\"" + pointmark.ID.ToString() + "\" PathwayID=\"" + pointmark.PathwayID.ToString() + "\" Index=\"" + pointmark.Index.ToString() + "\" X=\"" + model.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" Y=\"" + model.Y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" Z=\"" + model.Z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" />" + Environment.NewLine);
                     }
                     else if (model.CheckPoint != null || model.CheckPointID != 0)
                     {
                         int pointmarkID = model.CheckPointID;
                         if (model.CheckPoint != null) pointmarkID = model.CheckPoint.ID;
-                        stringBuilder.Append("<Model CheckpointID=\"" + pointmarkID.ToString() + "\" ID=\"" + model.ID.ToString() + "\" Name=\"" + model.ModelName + "\" X=\"" + model.X.ToString() + "\" Y=\"" + model.Y.ToString() + "\" Z=\"" + model.Z.ToString() + "\" RX=\"" + model.RotateX.ToString() + "\" RY=\"" + model.RotateY.ToString() + "\" RZ=\"" + model.RotateZ.ToString() + "\" AutoZ=\"" + model.CalculateAutomaticZ.ToString() + "\" />" + Environment.NewLine);
+                        stringBuilder.Append("<Model CheckpointID=\"" + pointmarkID.ToString() + "\" ID=\"" + model.ID.ToString() + "\" Name=\"" + model.ModelName + "\" X=\"" + model.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" Y=\"" + model.Y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" Z=\"" + model.Z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" RX=\"" + model.RotateX.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" RY=\"" + model.RotateY.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" RZ=\"" + model.RotateZ.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" AutoZ=\"" + model.CalculateAutomaticZ.ToString() + "\" />" + Environment.NewLine);
                     }
                     else
                     {
-                        stringBuilder.Append("<Model ID=\"" + model.ID.ToString() + "\" Name=\"" + model.ModelName + "\" X=\"" + model.X.ToString() + "\" Y=\"" + model.Y.ToString() + "\" Z=\"" + model.Z.ToString() + "\" RX=\"" + model.RotateX.ToString() + "\" RY=\"" + model.RotateY.ToString() + "\" RZ=\"" + model.RotateZ.ToString() + "\" AutoZ=\"" + model.CalculateAutomaticZ.ToString() + "\" />" + Environment.NewLine);
+                        stringBuilder.Append("<Model ID=\"" + model.ID.ToString() + "\" Name=\"" + model.ModelName + "\" X=\"" + model.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" Y=\"" + model.Y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" Z=\"" + model.Z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" RX=\"" + model.RotateX.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" RY=\"" + model.RotateY.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" RZ=\"" + model.RotateZ.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" AutoZ=\"" + model.CalculateAutomaticZ.ToString() + "\" />" + Environment.NewLine);
                     }
                 }
             }
@@ -1571,6 +1574,7 @@ namespace Soccer_World_Cup
                     }
                 }
             } while (reader.Read());
+            reader.Close();
 
             // important stuff:
             // loop through the models and link up the checkpoints
@@ -1602,7 +1606,9 @@ namespace Soccer_World_Cup
             if (_selected != null)
             {
                 _models.Remove(_selected);
+                _groundModels.Remove(_selected);
                 GameModels.Children.Remove(_selected);
+                _selected = null;
             }
         }
 
@@ -1613,6 +1619,7 @@ namespace Soccer_World_Cup
             {
                 Model old = _selected;
                 _models.Remove(_selected);
+                _groundModels.Remove(_selected);
                 GameModels.Children.Remove(_selected);
                 string name = ((ListBoxItem)ElementList.SelectedItem).Name;
                 model_MouseLeftButtonDown(CreateModel(old.ID, "", name, old.X, old.Y, old.Z, old.RotateX, old.RotateY, old.RotateZ, old.CalculateAutomaticZ, true), null);

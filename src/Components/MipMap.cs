@@ -157,13 +157,14 @@ namespace Soccer_World_Cup.Components
             return Children[version] as Image;
         }
         /// <summary>
-        /// These three helpers only touch the first three children, so any higher version left
-        /// visible by ShowVersion is not hidden by them.
+        /// These three helpers also hide the version shown before, which may be one above the
+        /// first three.
         /// </summary>
         public void ShowLeft()
         {
             if ( CurrentVisibleIndex != 1 )
             {
+                ( (Image) Children[CurrentVisibleIndex] ).Visibility = Visibility.Collapsed;
                 ( (Image) Children[0] ).Visibility = Visibility.Collapsed;
                 ( (Image) Children[2] ).Visibility = Visibility.Collapsed;
                 ( (Image) Children[1] ).Visibility = Visibility.Visible;
@@ -174,6 +175,7 @@ namespace Soccer_World_Cup.Components
         {
             if ( CurrentVisibleIndex != 2 )
             {
+                ( (Image) Children[CurrentVisibleIndex] ).Visibility = Visibility.Collapsed;
                 ( (Image) Children[0] ).Visibility = Visibility.Collapsed;
                 ( (Image) Children[1] ).Visibility = Visibility.Collapsed;
                 ( (Image) Children[2] ).Visibility = Visibility.Visible;
@@ -184,6 +186,7 @@ namespace Soccer_World_Cup.Components
         {
             if ( CurrentVisibleIndex != 0 )
             {
+                ( (Image) Children[CurrentVisibleIndex] ).Visibility = Visibility.Collapsed;
                 ( (Image) Children[1] ).Visibility = Visibility.Collapsed;
                 ( (Image) Children[2] ).Visibility = Visibility.Collapsed;
                 ( (Image) Children[0] ).Visibility = Visibility.Visible;

@@ -130,6 +130,10 @@ namespace Soccer_World_Cup.Components
 
                 // Update scaling matrix
                 UpdateScaleMatrix();
+
+                // Update long and half dimensions
+                UpdateLongDimension();
+                UpdateHalfDimensions();
             }
         }
         public double ScaleY
@@ -141,6 +145,10 @@ namespace Soccer_World_Cup.Components
 
                 // Update scaling matrix
                 UpdateScaleMatrix();
+
+                // Update long and half dimensions
+                UpdateLongDimension();
+                UpdateHalfDimensions();
             }
         }
         public double ScaleZ
