@@ -321,167 +321,159 @@ namespace Soccer_World_Cup.Components
                 return;
             }
 
-            // inside is always true here, so the projection always runs.
-            bool inside = false;
-
             // Applies the projection transformation: (View * Projection)
             TransformedPosition = MatrixUtility.TransformTo2D( new Vector3( X, Y, Z ), Stage.Camera.View * Stage.Camera.Projection, Stage.Dimensions );
-            inside = true;
 
-            if ( inside == true )
+            // Is billboard?
+            if ( IsBillboard == true )
             {
-                // Is billboard?
-                if ( IsBillboard == true )
+                if ( UseMipmaps == true )
                 {
-                    if ( UseMipmaps == true )
+                    // The model's heading is mirrored before comparing it with the camera, so
+                    // delta measures how far the viewer is to one side of the model.
+                    double modelRot = Common.NormalizeAngle( 360f - RotateY );
+                    double cameraRot = Stage.Camera.Rotation.Y;
+                    double delta = Common.CalculateDifferenceBetweenAngles( modelRot, cameraRot );
+
+                    Image image = null;
+                    double pickScale = 1f;
+
+                    // Picks one of 16 prepared views by the signed angle between model and
+                    // camera; the face passed in must therefore hold at least 16 images.
+                    // Beyond 100 degrees either way the same view 15 is used, and within 10
+                    // degrees the forward view 0 is used.
+                    if ( delta < -100f )
                     {
-                        // The model's heading is mirrored before comparing it with the camera, so
-                        // delta measures how far the viewer is to one side of the model.
-                        double modelRot1 = 360f - RotateY;
-                        double modelRot = Common.NormalizeAngle( modelRot1 );
-                        double cameraRot = Stage.Camera.Rotation.Y;
-                        double delta = Common.CalculateDifferenceBetweenAngles( modelRot, cameraRot );
-
-                        Image image = null;
-                        double pickScale = 1f;
-
-                        // Picks one of 16 prepared views by the signed angle between model and
-                        // camera; the face passed in must therefore hold at least 16 images.
-                        // Beyond 100 degrees either way the same view 15 is used, and within 10
-                        // degrees the forward view 0 is used.
-                        if ( delta < -100f )
-                        {
-                            image = Face.ShowVersion( 15 );
-                            pickScale = 1f;
-                        }
-                        else if ( delta < -50f )
-                        {
-                            image = Face.ShowVersion( 14 );
-                            pickScale = ImageScale;
-                        }
-                        else if ( delta < -40f )
-                        {
-                            image = Face.ShowVersion( 13 );
-                            pickScale = ImageScale;
-                        }
-                        else if ( delta < -30f )
-                        {
-                            image = Face.ShowVersion( 12 );
-                            pickScale = ImageScale;
-                        }
-
-                        else if ( delta < -25f )
-                        {
-                            image = Face.ShowVersion( 11 );
-                            pickScale = ImageScale;
-                        }
-                        else if ( delta < -20f )
-                        {
-                            // Views 10 and 3 use half of ImageScale, giving a final scale of 1
-                            // after the halving below.
-                            image = Face.ShowVersion( 10 );
-                            pickScale = ImageScale * 0.5f;
-                        }
-                        else if ( delta < -15f )
-                        {
-                            image = Face.ShowVersion( 9 );
-                            pickScale = 1f;
-                        }
-                        else if ( delta < -10f )
-                        {
-                            image = Face.ShowVersion( 8 );
-                            pickScale = 1f;
-                        }
-
-                        // Backside
-                        else if ( delta > 100f )
-                        {
-                            image = Face.ShowVersion( 15 );
-                            pickScale = 1f;
-                        }
-                        else if ( delta > 50f )
-                        {
-                            image = Face.ShowVersion( 7 );
-                            pickScale = ImageScale;
-                        }
-                        else if ( delta > 40f )
-                        {
-                            image = Face.ShowVersion( 6 );
-                            pickScale = ImageScale;
-                        }
-                        else if ( delta > 30f )
-                        {
-                            image = Face.ShowVersion( 5 );
-                            pickScale = ImageScale;
-                        }
-
-                        else if ( delta > 25f )
-                        {
-                            image = Face.ShowVersion( 4 );
-                            pickScale = ImageScale;
-                        }
-                        else if ( delta > 20f )
-                        {
-                            image = Face.ShowVersion( 3 );
-                            pickScale = ImageScale * 0.5f;
-                        }
-                        else if ( delta > 15f )
-                        {
-                            image = Face.ShowVersion( 2 );
-                            pickScale = 1f;
-                        }
-                        else if ( delta > 10f )
-                        {
-                            image = Face.ShowVersion( 1 );
-                            pickScale = 1f;
-                        }
-
-                        // Forward
-                        else
-                        {
-                            image = Face.ShowVersion( 0 );
-                            pickScale = 1f;
-                        }
-
-                        if ( image != null )
-                        {
-                            // The chosen image may differ in size from the last one, and Width and
-                            // Height drive the origin correction and the half and long dimensions.
-                            if ( Width != image.Width || Height != image.Height )
-                            {
-                                Width = image.Width;
-                                Height = image.Height;
-                            }
-
-                            // Halved, so the forward views draw at 0.5 and the wide views at 2.
-                            SetScale( pickScale * 0.5f );
-                        }
+                        image = Face.ShowVersion( 15 );
+                        pickScale = 1f;
+                    }
+                    else if ( delta < -50f )
+                    {
+                        image = Face.ShowVersion( 14 );
+                        pickScale = ImageScale;
+                    }
+                    else if ( delta < -40f )
+                    {
+                        image = Face.ShowVersion( 13 );
+                        pickScale = ImageScale;
+                    }
+                    else if ( delta < -30f )
+                    {
+                        image = Face.ShowVersion( 12 );
+                        pickScale = ImageScale;
                     }
 
-                    // Rotate to face camera
-                    _rotation = Stage.Camera.RotationYMatrix;
+                    else if ( delta < -25f )
+                    {
+                        image = Face.ShowVersion( 11 );
+                        pickScale = ImageScale;
+                    }
+                    else if ( delta < -20f )
+                    {
+                        // Views 10 and 3 use half of ImageScale, giving a final scale of 1
+                        // after the halving below.
+                        image = Face.ShowVersion( 10 );
+                        pickScale = ImageScale * 0.5f;
+                    }
+                    else if ( delta < -15f )
+                    {
+                        image = Face.ShowVersion( 9 );
+                        pickScale = 1f;
+                    }
+                    else if ( delta < -10f )
+                    {
+                        image = Face.ShowVersion( 8 );
+                        pickScale = 1f;
+                    }
 
-                    // Update the transformation matrix
-                    UpdateTransformationMatrix();
+                    // Backside
+                    else if ( delta > 100f )
+                    {
+                        image = Face.ShowVersion( 15 );
+                        pickScale = 1f;
+                    }
+                    else if ( delta > 50f )
+                    {
+                        image = Face.ShowVersion( 7 );
+                        pickScale = ImageScale;
+                    }
+                    else if ( delta > 40f )
+                    {
+                        image = Face.ShowVersion( 6 );
+                        pickScale = ImageScale;
+                    }
+                    else if ( delta > 30f )
+                    {
+                        image = Face.ShowVersion( 5 );
+                        pickScale = ImageScale;
+                    }
 
-                    // Transform model to face camera
-                    ( (Matrix3DProjection) Projection ).ProjectionMatrix = Matrix3DFactory.CreateViewportProjection( _transform, Stage.Camera.View, Stage.Camera.Projection, Stage.Camera.Viewport );
-                }
-                else
-                {
-                    // Transform the model
-                    ( (Matrix3DProjection) Projection ).ProjectionMatrix = Matrix3DFactory.CreateViewportProjection( _transform, Stage.Camera.View, Stage.Camera.Projection, Stage.Camera.Viewport );
+                    else if ( delta > 25f )
+                    {
+                        image = Face.ShowVersion( 4 );
+                        pickScale = ImageScale;
+                    }
+                    else if ( delta > 20f )
+                    {
+                        image = Face.ShowVersion( 3 );
+                        pickScale = ImageScale * 0.5f;
+                    }
+                    else if ( delta > 15f )
+                    {
+                        image = Face.ShowVersion( 2 );
+                        pickScale = 1f;
+                    }
+                    else if ( delta > 10f )
+                    {
+                        image = Face.ShowVersion( 1 );
+                        pickScale = 1f;
+                    }
+
+                    // Forward
+                    else
+                    {
+                        image = Face.ShowVersion( 0 );
+                        pickScale = 1f;
+                    }
+
+                    if ( image != null )
+                    {
+                        // The chosen image may differ in size from the last one, and Width and
+                        // Height drive the origin correction and the half and long dimensions.
+                        if ( Width != image.Width || Height != image.Height )
+                        {
+                            Width = image.Width;
+                            Height = image.Height;
+                        }
+
+                        // Halved, so the forward views draw at 0.5 and the wide views at 2.
+                        SetScale( pickScale * 0.5f );
+                    }
                 }
 
-                // Auto Z layer if neccessary
-                if ( CalculateAutomaticZ == true )
-                {
-                    // Nearer models get a higher Z index so they draw on top; the 20000 base keeps
-                    // the value positive for depths below it. ZBufferOffset shifts a model ahead
-                    // of or behind others at the same depth.
-                    int z = 20000 - (int) TransformedPosition.Z + ZBufferOffset;
-                    SetZIndex( this, z );
-                }
+                // Rotate to face camera
+                _rotation = Stage.Camera.RotationYMatrix;
+
+                // Update the transformation matrix
+                UpdateTransformationMatrix();
+
+                // Transform model to face camera
+                ( (Matrix3DProjection) Projection ).ProjectionMatrix = Matrix3DFactory.CreateViewportProjection( _transform, Stage.Camera.View, Stage.Camera.Projection, Stage.Camera.Viewport );
+            }
+            else
+            {
+                // Transform the model
+                ( (Matrix3DProjection) Projection ).ProjectionMatrix = Matrix3DFactory.CreateViewportProjection( _transform, Stage.Camera.View, Stage.Camera.Projection, Stage.Camera.Viewport );
+            }
+
+            // Auto Z layer if neccessary
+            if ( CalculateAutomaticZ == true )
+            {
+                // Nearer models get a higher Z index so they draw on top; the 20000 base keeps
+                // the value positive for depths below it. ZBufferOffset shifts a model ahead
+                // of or behind others at the same depth.
+                int z = 20000 - (int) TransformedPosition.Z + ZBufferOffset;
+                SetZIndex( this, z );
             }
         }
         public override string ToString()
@@ -556,9 +548,7 @@ namespace Soccer_World_Cup.Components
             Matrix3D rotationMatrix = MatrixUtility.CreateRotationY( MatrixUtility.DegToRad( _rotateY ) );
             Vector3 newPoint = MatrixUtility.ApplyMatrixToVector( new Vector3( x - HalfWidth, 0f, y - HalfHeight ), rotationMatrix );
 
-            double rotY = RotateY;
-
-            return new Point( X + ( newPoint.X + 0 ), Z + ( newPoint.Z + 0 ) );
+            return new Point( X + newPoint.X, Z + newPoint.Z );
         }
         /// <summary>
         /// x and z are tested against the polygons; y is ignored. RoadAreas must have been built by
