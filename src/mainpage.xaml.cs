@@ -1121,43 +1121,43 @@ namespace Soccer_World_Cup
 
                 case "car1":
                     mipMap = new MipMap(color, "car3back_1", 238, 142);
-                    mipMap.AddImage2(color, "car3backleft_1", 237, 144);
-                    mipMap.AddImage2(color, "car3backleft_2", 257, 145);
-                    mipMap.AddImage2(color, "car3backleft_3", 284, 145);
-                    mipMap.AddImage2(color, "car3backleft_4", 309, 146);
-                    mipMap.AddImage2(color, "car3backleft_5", 350, 148);
-                    mipMap.AddImage2(color, "car3backleft_6", 410, 146);
-                    mipMap.AddImage2(color, "car3backleft_7", 455, 133);
-                    mipMap.AddImage2(color, "car3backright_1", 238, 144);
-                    mipMap.AddImage2(color, "car3backright_2", 253, 146);
-                    mipMap.AddImage2(color, "car3backright_3", 70, 37);
-                    mipMap.AddImage2(color, "car3backright_4", 77, 37);
-                    mipMap.AddImage2(color, "car3backright_5", 87, 37);
-                    mipMap.AddImage2(color, "car3backright_6", 103, 37);
-                    mipMap.AddImage2(color, "car3backright_7", 113, 33);
-                    mipMap.AddImage2(color, "car3front_1", 222, 135);
+                    mipMap.AddCarImage(color, "car3backleft_1", 237, 144);
+                    mipMap.AddCarImage(color, "car3backleft_2", 257, 145);
+                    mipMap.AddCarImage(color, "car3backleft_3", 284, 145);
+                    mipMap.AddCarImage(color, "car3backleft_4", 309, 146);
+                    mipMap.AddCarImage(color, "car3backleft_5", 350, 148);
+                    mipMap.AddCarImage(color, "car3backleft_6", 410, 146);
+                    mipMap.AddCarImage(color, "car3backleft_7", 455, 133);
+                    mipMap.AddCarImage(color, "car3backright_1", 238, 144);
+                    mipMap.AddCarImage(color, "car3backright_2", 253, 146);
+                    mipMap.AddCarImage(color, "car3backright_3", 70, 37);
+                    mipMap.AddCarImage(color, "car3backright_4", 77, 37);
+                    mipMap.AddCarImage(color, "car3backright_5", 87, 37);
+                    mipMap.AddCarImage(color, "car3backright_6", 103, 37);
+                    mipMap.AddCarImage(color, "car3backright_7", 113, 33);
+                    mipMap.AddCarImage(color, "car3front_1", 222, 135);
 
                     model = new Model(id, name, mipMap, false, 0, true);
                     break;
 
                 case "car2":
                     mipMap = new MipMap(color, "car3back_1", 238, 142);
-                    mipMap.AddImage2(color, "car3backleft_1", 237, 144);
-                    mipMap.AddImage2(color, "car3backleft_2", 257, 145);
-                    mipMap.AddImage2(color, "car3backleft_3", 142, 73);
-                    mipMap.AddImage2(color, "car3backleft_4", 77, 37);
-                    mipMap.AddImage2(color, "car3backleft_5", 88, 37);
-                    mipMap.AddImage2(color, "car3backleft_6", 102, 36);
-                    mipMap.AddImage2(color, "car3backleft_7", 113, 33);
-                    mipMap.AddImage2(color, "car3backright_1", 238, 144);
-                    mipMap.AddImage2(color, "car3backright_2", 253, 146);
-                    mipMap.AddImage2(color, "car3backright_3", 141, 73);
-                    mipMap.AddImage2(color, "car3backright_4", 77, 37);
-                    mipMap.AddImage2(color, "car3backright_5", 87, 37);
-                    mipMap.AddImage2(color, "car3backright_6", 103, 37);
-                    mipMap.AddImage2(color, "car3backright_7", 113, 33);
+                    mipMap.AddCarImage(color, "car3backleft_1", 237, 144);
+                    mipMap.AddCarImage(color, "car3backleft_2", 257, 145);
+                    mipMap.AddCarImage(color, "car3backleft_3", 142, 73);
+                    mipMap.AddCarImage(color, "car3backleft_4", 77, 37);
+                    mipMap.AddCarImage(color, "car3backleft_5", 88, 37);
+                    mipMap.AddCarImage(color, "car3backleft_6", 102, 36);
+                    mipMap.AddCarImage(color, "car3backleft_7", 113, 33);
+                    mipMap.AddCarImage(color, "car3backright_1", 238, 144);
+                    mipMap.AddCarImage(color, "car3backright_2", 253, 146);
+                    mipMap.AddCarImage(color, "car3backright_3", 141, 73);
+                    mipMap.AddCarImage(color, "car3backright_4", 77, 37);
+                    mipMap.AddCarImage(color, "car3backright_5", 87, 37);
+                    mipMap.AddCarImage(color, "car3backright_6", 103, 37);
+                    mipMap.AddCarImage(color, "car3backright_7", 113, 33);
 
-                    mipMap.AddImage2(color, "car3front_1", 222, 135);
+                    mipMap.AddCarImage(color, "car3front_1", 222, 135);
 
                     model = new Model(id, name, mipMap, true, 0, true);
                     break;

@@ -25,13 +25,11 @@ namespace Soccer_World_Cup.Components
         /// </summary>
         public MipMap( string baseName, string extension, int levels, double width, double height, double scaleX, double scaleY )
         {
-            Image image = null;
-
             for ( int i = 0; i < levels; i++ )
             {
                 string name = baseName + "_" + ( i + 1 ) + extension;
 
-                image = new Image();
+                Image image = new Image();
                 image.Source = new BitmapImage( new Uri( name, UriKind.Relative ) );
                 image.Width = width;
                 image.Height = height;
@@ -59,19 +57,16 @@ namespace Soccer_World_Cup.Components
         }
         /// <summary>
         /// Holds one image from the car image table, looked up by color and name; the other views
-        /// must be added with AddImage2 before ShowVersion is used.
+        /// must be added with AddCarImage before ShowVersion is used.
         /// </summary>
         public MipMap( string color, string baseName, double width, double height )
         {
-            Image image = null;
-            {
-                image = new Image() { Source = Common.CarImages[color][baseName], Width = width, Height = height };
+            Image image = new Image() { Source = Common.CarImages[color][baseName], Width = width, Height = height };
 
-                // Add child
-                Children.Add( image );
+            // Add child
+            Children.Add( image );
 
-                image.Visibility = Visibility.Visible;
-            }
+            image.Visibility = Visibility.Visible;
 
             Width = width;
             Height = height;
@@ -83,9 +78,7 @@ namespace Soccer_World_Cup.Components
         /// </summary>
         public void AddImage( string imageName, double width, double height )
         {
-            Image image = null;
-
-            image = new Image();
+            Image image = new Image();
             image.Source = new BitmapImage( new Uri( imageName, UriKind.Relative ) );
             image.Width = width;
             image.Height = height;
@@ -94,11 +87,9 @@ namespace Soccer_World_Cup.Components
             // Add child
             Children.Add( image );
         }
-        public void AddImage2( string color, string imageName, double width, double height )
+        public void AddCarImage( string color, string imageName, double width, double height )
         {
-            Image image = null;
-
-            image = new Image();
+            Image image = new Image();
             image.Source = Common.CarImages[color][imageName];
             image.Width = width;
             image.Height = height;
@@ -117,39 +108,39 @@ namespace Soccer_World_Cup.Components
             if ( CurrentVisibleIndex != version )
             {
                 if ( version != 0 )
-                    ( (Image) Children[0] ).Visibility = Visibility.Collapsed;
+                    Children[0].Visibility = Visibility.Collapsed;
                 if ( version != 1 )
-                    ( (Image) Children[1] ).Visibility = Visibility.Collapsed;
+                    Children[1].Visibility = Visibility.Collapsed;
                 if ( version != 2 )
-                    ( (Image) Children[2] ).Visibility = Visibility.Collapsed;
+                    Children[2].Visibility = Visibility.Collapsed;
                 if ( version != 3 )
-                    ( (Image) Children[3] ).Visibility = Visibility.Collapsed;
+                    Children[3].Visibility = Visibility.Collapsed;
                 if ( version != 4 )
-                    ( (Image) Children[4] ).Visibility = Visibility.Collapsed;
+                    Children[4].Visibility = Visibility.Collapsed;
                 if ( version != 5 )
-                    ( (Image) Children[5] ).Visibility = Visibility.Collapsed;
+                    Children[5].Visibility = Visibility.Collapsed;
                 if ( version != 6 )
-                    ( (Image) Children[6] ).Visibility = Visibility.Collapsed;
+                    Children[6].Visibility = Visibility.Collapsed;
                 if ( version != 7 )
-                    ( (Image) Children[7] ).Visibility = Visibility.Collapsed;
+                    Children[7].Visibility = Visibility.Collapsed;
                 if ( version != 8 )
-                    ( (Image) Children[8] ).Visibility = Visibility.Collapsed;
+                    Children[8].Visibility = Visibility.Collapsed;
                 if ( version != 9 )
-                    ( (Image) Children[9] ).Visibility = Visibility.Collapsed;
+                    Children[9].Visibility = Visibility.Collapsed;
                 if ( version != 10 )
-                    ( (Image) Children[10] ).Visibility = Visibility.Collapsed;
+                    Children[10].Visibility = Visibility.Collapsed;
                 if ( version != 11 )
-                    ( (Image) Children[11] ).Visibility = Visibility.Collapsed;
+                    Children[11].Visibility = Visibility.Collapsed;
                 if ( version != 12 )
-                    ( (Image) Children[12] ).Visibility = Visibility.Collapsed;
+                    Children[12].Visibility = Visibility.Collapsed;
                 if ( version != 13 )
-                    ( (Image) Children[13] ).Visibility = Visibility.Collapsed;
+                    Children[13].Visibility = Visibility.Collapsed;
                 if ( version != 14 )
-                    ( (Image) Children[14] ).Visibility = Visibility.Collapsed;
+                    Children[14].Visibility = Visibility.Collapsed;
                 if ( version != 15 )
-                    ( (Image) Children[15] ).Visibility = Visibility.Collapsed;
+                    Children[15].Visibility = Visibility.Collapsed;
 
-                ( (Image) Children[version] ).Visibility = Visibility.Visible;
+                Children[version].Visibility = Visibility.Visible;
 
                 CurrentVisibleIndex = version;
             }
@@ -164,10 +155,10 @@ namespace Soccer_World_Cup.Components
         {
             if ( CurrentVisibleIndex != 1 )
             {
-                ( (Image) Children[CurrentVisibleIndex] ).Visibility = Visibility.Collapsed;
-                ( (Image) Children[0] ).Visibility = Visibility.Collapsed;
-                ( (Image) Children[2] ).Visibility = Visibility.Collapsed;
-                ( (Image) Children[1] ).Visibility = Visibility.Visible;
+                Children[CurrentVisibleIndex].Visibility = Visibility.Collapsed;
+                Children[0].Visibility = Visibility.Collapsed;
+                Children[2].Visibility = Visibility.Collapsed;
+                Children[1].Visibility = Visibility.Visible;
                 CurrentVisibleIndex = 1;
             }
         }
@@ -175,10 +166,10 @@ namespace Soccer_World_Cup.Components
         {
             if ( CurrentVisibleIndex != 2 )
             {
-                ( (Image) Children[CurrentVisibleIndex] ).Visibility = Visibility.Collapsed;
-                ( (Image) Children[0] ).Visibility = Visibility.Collapsed;
-                ( (Image) Children[1] ).Visibility = Visibility.Collapsed;
-                ( (Image) Children[2] ).Visibility = Visibility.Visible;
+                Children[CurrentVisibleIndex].Visibility = Visibility.Collapsed;
+                Children[0].Visibility = Visibility.Collapsed;
+                Children[1].Visibility = Visibility.Collapsed;
+                Children[2].Visibility = Visibility.Visible;
                 CurrentVisibleIndex = 2;
             }
         }
@@ -186,10 +177,10 @@ namespace Soccer_World_Cup.Components
         {
             if ( CurrentVisibleIndex != 0 )
             {
-                ( (Image) Children[CurrentVisibleIndex] ).Visibility = Visibility.Collapsed;
-                ( (Image) Children[1] ).Visibility = Visibility.Collapsed;
-                ( (Image) Children[2] ).Visibility = Visibility.Collapsed;
-                ( (Image) Children[0] ).Visibility = Visibility.Visible;
+                Children[CurrentVisibleIndex].Visibility = Visibility.Collapsed;
+                Children[1].Visibility = Visibility.Collapsed;
+                Children[2].Visibility = Visibility.Collapsed;
+                Children[0].Visibility = Visibility.Visible;
                 CurrentVisibleIndex = 0;
             }
         }
