@@ -141,7 +141,7 @@ public class Player
 	{
 		if (!this.IsEnabled) return;
 
-		double maxAngleChangeThisTick = 5d;
+		double distancePerSpeed = 5d;
 		double rotationY = this.Model.RotateY;
 
 		Vector3 translation = new Vector3();
@@ -154,11 +154,9 @@ public class Player
 			
 			if (differenceBetweenAngles > 0.5)
 			{
-				double bonus = 0;
-
 				// Example at 30 fps: a 20 degree gap gives 0.7 + 20 * 0.04 = 1.5 degrees closed
 				// this tick.
-				bonus = differenceBetweenAngles * (Stage.Enable60fps ? 0.01 : 0.04);
+				double bonus = differenceBetweenAngles * (Stage.Enable60fps ? 0.01 : 0.04);
 					
 				if (_incAngle)
 				{
@@ -219,9 +217,8 @@ public class Player
 
 		}
 		
-		// The variable name aside, 5 is the distance multiplier: each tick moves Speed * 5 along
-		// the current heading.
-		translation.Z = this.Speed * maxAngleChangeThisTick;
+		// Each tick moves Speed * 5 along the current heading.
+		translation.Z = this.Speed * distancePerSpeed;
 		
 		Matrix3D m = MatrixUtility.CreateRotationY(MathHelper.ToRadians(rotationY));
 		translation = MatrixUtility.ApplyMatrixToVector(translation, m);
@@ -234,7 +231,7 @@ public class Player
 		this.FrontRight = MatrixUtility.ApplyMatrixToVector(new Vector3(50, 0, 50), m);
 
 		GameVisualEventArgs e = new GameVisualEventArgs();
-		e.NewPosition = (AlterPosition(translation));
+		e.NewPosition = AlterPosition(translation);
 
 		// Listeners may cancel the move, for example on a collision; a cancel with ForceStop also
 		// zeroes the speed, while a plain cancel keeps it.
