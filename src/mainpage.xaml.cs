@@ -330,7 +330,6 @@ namespace Soccer_World_Cup
             ElementSky2.Width = _track.SkyWidth;
             ElementSky2.Height = _track.SkyHeight;
             _track.TotalTextureBytes = (int)_track.SkyWidth * (int)_track.SkyHeight * 4;
-            _track.TotalTextureBytes = (int)_track.SkyWidth * (int)_track.SkyHeight * 4;
 
             Load("Track" + track.Number.ToString() + ".xml");
             stats.Text = (_track.TotalTextureBytes / 1024).ToString() + " KB";
@@ -1698,18 +1697,18 @@ namespace Soccer_World_Cup
             _models.Clear();
             _players.Clear();
             List<int> usedNums = new List<int>();
-            int intVal;
+            int randomNumber;
             double speedIncrement = 0;
             if (!Stage.EditMode)
             {
                 CreateHumanPlayer(userLogin.Text, 0);
                 while (usedNums.Count < 5)
                 {
-                    intVal = Common.Random.Next(6);
-                    if (!usedNums.Contains(intVal))
+                    randomNumber = Common.Random.Next(6);
+                    if (!usedNums.Contains(randomNumber))
                     {
-                        CreateCPUPlayer(intVal + 1);
-                        usedNums.Add(intVal);
+                        CreateCPUPlayer(randomNumber + 1);
+                        usedNums.Add(randomNumber);
                     }
                 }
                 foreach (Player player in _players)
@@ -1864,7 +1863,6 @@ namespace Soccer_World_Cup
             }
             else
             {
-                ElementRaceFinish.Visibility = Visibility.Collapsed;
                 SetupTrack(_tracks[trackNo - 1]);
             }
         }
