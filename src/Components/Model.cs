@@ -130,10 +130,6 @@ namespace Soccer_World_Cup.Components
 
                 // Update scaling matrix
                 UpdateScaleMatrix();
-
-                // Update long and half dimensions
-                UpdateLongDimension();
-                UpdateHalfDimensions();
             }
         }
         public double ScaleY
@@ -145,10 +141,6 @@ namespace Soccer_World_Cup.Components
 
                 // Update scaling matrix
                 UpdateScaleMatrix();
-
-                // Update long and half dimensions
-                UpdateLongDimension();
-                UpdateHalfDimensions();
             }
         }
         public double ScaleZ
@@ -301,10 +293,6 @@ namespace Soccer_World_Cup.Components
 
             // Update scaling matrix
             UpdateScaleMatrix();
-
-            // Update long dimension
-            UpdateLongDimension();
-            UpdateHalfDimensions();
         }
         /// <summary>
         /// Recomputes this model's projection from the current camera; it has to run after the
@@ -596,6 +584,10 @@ namespace Soccer_World_Cup.Components
         private void UpdateScaleMatrix()
         {
             _scale = MatrixUtility.CreateScale( _scaleX, _scaleY, _scaleZ );
+
+            // Update long and half dimensions
+            UpdateLongDimension();
+            UpdateHalfDimensions();
 
             // Update transformation matrix
             UpdateTransformationMatrix();
